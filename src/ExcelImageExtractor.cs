@@ -254,9 +254,14 @@ namespace ConvertExcelToVideo4dots
             }
             catch (Exception ex)
             {
-                // Any failure, including a cast of a Count value, ends the whole extraction. Files
-                // already added stay in ExtractedFilepaths.
+                // Any failure, including a cast of a Count value, ends the whole extraction and quits
+                // Excel, which closes the workbook. Files already added stay in ExtractedFilepaths.
                 err += TranslateHelper.Translate("Error could not Replace Image for Document") + " : " + filepath + "\r\n" + ex.Message;
+                try
+                {
+                    OfficeHelper.QuitExcelApplication();
+                }
+                catch { }
                 return false;
             }
             finally

@@ -32,7 +32,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MissingWorkbookFailsAndRestoresCulture()
+        public void MissingWorkbookFailsQuitsExcelAndRestoresCulture()
         {
             string missing = Path.Combine(Path.GetTempPath(), "missing.xlsx");
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
@@ -41,6 +41,7 @@ namespace Tests
             {
                 ExcelImageExtractor extractor = Extract(new ExcelImageExtractor(), missing, "2", false);
                 Assert.StartsWith("Error could not Replace Image for Document : " + missing, extractor.err);
+                Assert.Null(OfficeHelper.ExcelApp);
                 Assert.Equal("de-DE", Thread.CurrentThread.CurrentCulture.Name);
             }
             finally
