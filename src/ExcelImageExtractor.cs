@@ -21,7 +21,8 @@ namespace ConvertExcelToVideo4dots
         /// <summary>
         /// Opens the workbook at filepath and writes one or more bitmap tiles per selected sheet or
         /// range. The output paths are appended to ExtractedFilepaths in order. Returns false with
-        /// the reason in err if any Excel call fails; the thread culture is restored either way.
+        /// the reason in err if any Excel call or picture step fails; the thread culture is
+        /// restored either way.
         /// </summary>
         public bool ExtractImages(String filepath,String slideranges)
         {
@@ -223,6 +224,7 @@ namespace ConvertExcelToVideo4dots
                             Bitmap backImage = (Bitmap)Image.FromFile(ExtractedFilepaths[0]);
                             int w = backImage.Width;
                             int h = backImage.Height;
+                            backImage.Dispose();
                             Bitmap newBM = new Bitmap(w, h);
 
                             using (Graphics g = Graphics.FromImage(newBM))
@@ -232,6 +234,7 @@ namespace ConvertExcelToVideo4dots
 
                             string savefilename = frmOptions.GetSaveFilepath(filepath, Path.GetTempPath(), ExtractedFilepaths.Count + 1);
                             frmOptions.SaveImage(savefilename, newBM);
+                            newBM.Dispose();
                             ExtractedFilepaths.Add(savefilename);
                         }
                     }
@@ -250,7 +253,7 @@ namespace ConvertExcelToVideo4dots
 
                 OfficeHelper.QuitOfficeApplications();
 
-                return true;
+                return err == "";
             }
             catch (Exception ex)
             {
@@ -299,9 +302,9 @@ namespace ConvertExcelToVideo4dots
         
         /// <summary>
         /// Runs on the STA thread. It saves the clipboard bitmap as the ".bmp" file next to the
-        /// path in owim, then cuts it into tiles of at most ImageWidth x ImageHeight. All
-        /// exceptions are swallowed, so if no bitmap is on the clipboard no file is added and
-        /// nothing is reported.
+        /// path in owim, then cuts it into tiles of at most ImageWidth x ImageHeight. An exception
+        /// is added to err. If no bitmap is on the clipboard no file is added and nothing is
+        /// reported.
         /// </summary>
         protected void SaveInlineShape(Object owim)
         {
@@ -393,6 +396,7 @@ namespace ConvertExcelToVideo4dots
 
 
                             newBM.Save(tempbmpfilepath2, System.Drawing.Imaging.ImageFormat.Bmp);
+                            newBM.Dispose();
                             
                             ExtractedFilepaths.Add(tempbmpfilepath2);
                             // Both the tiles and the full ".bmp" are registered as temporary
@@ -426,8 +430,9 @@ namespace ConvertExcelToVideo4dots
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                err += ex.Message + "\r\n";
             }
         }
 
