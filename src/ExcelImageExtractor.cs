@@ -31,7 +31,7 @@ namespace ConvertExcelToVideo4dots
             Image currentImage = null;
             
             Object oWB = null;
-            Object oSheet = null;
+            Object oSheets = null;
             Int32 iProcessId = -1;
             Object oRange = null;
             Object oRows = null;
@@ -57,8 +57,8 @@ namespace ConvertExcelToVideo4dots
                 oWBOpen = oWorkbooks.GetType().InvokeMember("Open",BindingFlags.InvokeMethod | BindingFlags.GetProperty,null,oWorkbooks,new object[]{filepath});
                 System.Threading.Thread.Sleep(200);
 
-                oSheet = oWBOpen.GetType().InvokeMember("Sheets", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, oWBOpen, null);                
-                oSheetCount = oSheet.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, oSheet, null);
+                oSheets = oWBOpen.GetType().InvokeMember("Sheets", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, oWBOpen, null);                
+                oSheetCount = oSheets.GetType().InvokeMember("Count", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, oSheets, null);
 
 
                 int count = (int)oSheetCount;
@@ -75,8 +75,8 @@ namespace ConvertExcelToVideo4dots
                         continue;
                     }
                 	
-                	Object OSheet = oWBOpen.GetType().InvokeMember( "Sheets", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, oWBOpen, new object[] {i });
-                    OSheet.GetType().InvokeMember( "Activate", BindingFlags.InvokeMethod, null, OSheet, null);
+                	Object oSheet = oWBOpen.GetType().InvokeMember( "Sheets", BindingFlags.InvokeMethod | BindingFlags.GetProperty, null, oWBOpen, new object[] {i });
+                    oSheet.GetType().InvokeMember( "Activate", BindingFlags.InvokeMethod, null, oSheet, null);
 
 
                     Object rng = null;
@@ -109,17 +109,17 @@ namespace ConvertExcelToVideo4dots
                             if(h1 >= 0 && h2 >= 0)
                             {
                                 String sAddresse = rs[j].Substring(h1 + 1);
-                                rng = OSheet.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, OSheet, new object[] { sAddresse });
+                                rng = oSheet.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, oSheet, new object[] { sAddresse });
                             }
                             else if (h1 >= 0 && h2 < 0)
                             {
                                 string sAddresse = rs[j];
 
-                                rng = OSheet.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, OSheet, new object[] { sAddresse });
+                                rng = oSheet.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, oSheet, new object[] { sAddresse });
                             }
                             else
                             {
-                                rng = OSheet.GetType().InvokeMember("UsedRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, OSheet, null);
+                                rng = oSheet.GetType().InvokeMember("UsedRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, oSheet, null);
                             }
                             oRows = rng.GetType().InvokeMember("Rows", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, rng, null);
                             oCols = rng.GetType().InvokeMember("Columns", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, rng, null);
@@ -174,7 +174,7 @@ namespace ConvertExcelToVideo4dots
                     }
                     else
                     {
-                        rng = OSheet.GetType().InvokeMember("UsedRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, OSheet, null);
+                        rng = oSheet.GetType().InvokeMember("UsedRange", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, oSheet, null);
 
 
                         oRows = rng.GetType().InvokeMember("Rows", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, rng, null);
@@ -210,7 +210,7 @@ namespace ConvertExcelToVideo4dots
                         getPicThread.Start(owim);
                         getPicThread.Join();
                     }
-                    OSheet = null;
+                    oSheet = null;
                 }
 
                 // For image transitions 1 and 6, an odd number of images is padded with one black
@@ -240,7 +240,7 @@ namespace ConvertExcelToVideo4dots
                     }
                 }
 
-                oSheet = null;
+                oSheets = null;
                 oSheetCount = null;
                 oWorkbooks = null;
                 oWBOpen = null;
