@@ -99,19 +99,19 @@ namespace ConvertExcelToVideo4dots
                             // An entry with two colons uses the text after the first colon as the
                             // cell address. An entry with exactly one colon is passed whole as the
                             // address. An entry with no colon falls back to UsedRange.
-                            int h1 = rs[j].IndexOf(":");
-                            int h2 = -1;
-                            if (rs[j].Length > h1 + 1)
+                            int iFirstColon = rs[j].IndexOf(":");
+                            int iSecondColon = -1;
+                            if (rs[j].Length > iFirstColon + 1)
                             {
-                                h2 = rs[j].IndexOf(":", h1 + 1);
+                                iSecondColon = rs[j].IndexOf(":", iFirstColon + 1);
                             }
                            
-                            if(h1 >= 0 && h2 >= 0)
+                            if(iFirstColon >= 0 && iSecondColon >= 0)
                             {
-                                String sAddresse = rs[j].Substring(h1 + 1);
+                                String sAddresse = rs[j].Substring(iFirstColon + 1);
                                 rng = oSheet.GetType().InvokeMember("Range", BindingFlags.GetProperty | BindingFlags.InvokeMethod, null, oSheet, new object[] { sAddresse });
                             }
-                            else if (h1 >= 0 && h2 < 0)
+                            else if (iFirstColon >= 0 && iSecondColon < 0)
                             {
                                 string sAddresse = rs[j];
 
