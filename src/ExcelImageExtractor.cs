@@ -141,9 +141,7 @@ namespace ConvertExcelToVideo4dots
                             // These are the Excel CopyPicture arguments, Appearance = 1 (screen)
                             // and Format = 2 (bitmap). They put a bitmap on the clipboard, which
                             // SaveInlineShape reads.
-                            object arg1 = 1;
-                            object arg2 = 2;
-                            object[] args = new object[] { arg1, arg2 };
+                            object[] args = new object[] { 1, 2 };
 
                             rng.GetType().InvokeMember("CopyPicture", BindingFlags.InvokeMethod, null, rng, args);
                             // The path is built from the current count so that each picture gets a
@@ -192,9 +190,7 @@ namespace ConvertExcelToVideo4dots
                             continue;
                         }                        
 
-                        object arg1 = 1;
-                        object arg2 = 2;
-                        object[] args = new object[] { arg1, arg2 };
+                        object[] args = new object[] { 1, 2 };
 
                         rng.GetType().InvokeMember("CopyPicture", BindingFlags.InvokeMethod, null, rng, args);
                         string p = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Image" + (ExtractedFilepaths.Count + 1).ToString() + ".png");
