@@ -28,12 +28,7 @@ namespace ConvertExcelToVideo4dots
         {
             err = "";
 
-            Image currentImage = null;
-            
-            Object oWB = null;
             Object oSheets = null;
-            Int32 iProcessId = -1;
-            Object oRange = null;
             Object oRows = null;
             Object oCols = null;
             Object oRowCount = null;
